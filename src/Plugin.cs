@@ -10,8 +10,6 @@ using LethalLib.Modules;
 using Unity.Collections;
 using Unity.Netcode;
 using UnityEngine;
-using UnityEngine.Events;
-using UnityEngine.Playables;
 using UnityEngine.AI;
 using GameNetcodeStuff;
 

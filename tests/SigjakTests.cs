@@ -1,0 +1,40 @@
+using System.IO;using System.Linq;using GameNetcodeStuff;using JALRINIA.Sigjak;using LethalLib.Modules;using Unity.Netcode;using UnityEngine;using Xunit;using static JALRINIA.Sigjak.Plugin;using static UnityEngine.Object;
+// One class, run in turn: the plug-in's settings are static.
+public class SigjakTests:System.IDisposable{
+ readonly StringWriter log=new();Plugin plugin;NetworkManager net;PlayerControllerB[] players;
+ const string Cfg="BepInEx/config/aj.sigjak.cfg";
+ public SigjakTests(){System.Console.SetOut(log);Start();}
+ public void Dispose(){foreach(var c in FindObjectsOfType<Component>())Destroy(c.gameObject);}
+ void Start(){plugin=new GameObject().AddComponent<Plugin>();}
+ // Player i is client i, at x=90+i.
+ void Join(bool server,int local=0){
+  players=[..new[]{0,1}.Select(i=>{var p=new GameObject().AddComponent<PlayerControllerB>();p.actualClientId=(ulong)i;p.transform.position=new(90+i,0,0);return p;})];
+  StartOfRound.Instance=new(){allPlayerScripts=players,localPlayerController=players[local]};RoundManager.Instance=new(){insideAINodes=[new()]};
+  net=NetworkManager.Singleton=new(){IsListening=true,IsServer=server,ConnectedClientsIds=[0,1,2]};Time.Step();}
+ SigjakAI Spawn(ulong id=0){var g=Instantiate(Enemies.Registered.Last().Type.enemyPrefab);var o=g.GetComponent<NetworkObject>();o.NetworkObjectId=id;g.SetActive(true);o.Spawn();return g.GetComponent<SigjakAI>();}
+ void Run(float seconds){for(float end=Time.time+seconds;Time.time<end;)Time.Step();}
+ void Deliver(string channel,ulong sender,byte[] bytes=null)=>net.CustomMessagingManager.Deliver(channel,sender,bytes??[]);
+ Message[] Sent(string channel)=>[..net.CustomMessagingManager.Sent.Where(s=>s.Channel==channel)];
+
+ [Fact]public void Load(){
+  Destroy(plugin.gameObject);File.WriteAllText(Cfg,"Internal.SettingsRevision = 3\nMovement.FollowingSpeed = 0.7\nMovement.RotationSpeed = 50\nMovement.StoppingDistance = 20");
+  Start();var(type,rarity)=Enemies.Registered.Last();
+  Assert.Equal((0.9f,50f,8f,true),(Follow,Turn,StopDistance,File.ReadAllText(Cfg).Contains("Internal.SettingsRevision = 7")));
+  Assert.Equal((0,6,true,"Sigjak"),(rarity,type.MaxCount,type.spawningDisabled,type.enemyPrefab.GetComponentsInChildren<ScanNodeProperties>()[0].headerText));
+  Destroy(plugin.gameObject);File.Move("sigjakassets","moved");Start();File.Move("moved","sigjakassets");
+  File.Delete(Cfg);Assert.False(plugin.enabled);Assert.Matches("(?s)SIGJAK_REGISTERED.*Could not load sigjakassets",log.ToString());}
+ [Fact]public void SessionAndUnload(){
+  Join(true);net.CustomMessagingManager=new();Time.Step();
+  Join(false,1);net.Shutdown();Time.Step();Time.Step();Assert.Matches("(?s)role=host.*role=host.*role=client.*NETWORK_CLEANUP(?!.*CLEANUP)",log.ToString());
+  Join(true);Destroy(plugin.gameObject);Assert.ThrowsAny<System.Exception>(()=>Deliver(RefreshChannel,1));}
+ [Fact]public void StateToClients(){
+  Join(true);var a=Spawn();a.TargetIndex=1;Broadcast(a,true);a.transform.position=new(2,0,2);Broadcast(a,false);var states=Sent(StateChannel);
+  Join(false,1);var b=Spawn(a.NetworkObjectId);Angle=1;Deliver(StateChannel,0,states[3].Bytes);Deliver(StateChannel,0,states[0].Bytes);
+  Assert.Equal((6,35f,1,false,"(2.0, 0.0, 2.0)"),(states.Sum(s=>(int)s.Client),Angle,b.TargetIndex,b.Moving,b.transform.position.ToString()));}
+ [Fact]public void Refresh(){
+  Join(true);Spawn();Deliver(RefreshChannel,1);Deliver(RefreshChannel,1);Run(1.1f);Deliver(RefreshChannel,1);
+  Assert.Equal("11",string.Concat(Sent(StateChannel).Where(s=>s.Delivery==NetworkDelivery.ReliableSequenced).Select(s=>s.Client)));}
+ [Fact]public void Gaze(){
+  Join(false,1);var b=Spawn(7);b.TargetIndex=1;SendGaze(b,true);var gaze=Sent(GazeChannel);
+  Join(true);var a=Spawn(7);a.TargetIndex=1;Deliver(GazeChannel,0,gaze[0].Bytes);Assert.False(a.Watched);Deliver(GazeChannel,1,gaze[0].Bytes);Assert.True(a.Watched);}
+}

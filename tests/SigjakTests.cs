@@ -37,4 +37,12 @@ public class SigjakTests:System.IDisposable{
  [Fact]public void Gaze(){
   Join(false,1);var b=Spawn(7);b.TargetIndex=1;SendGaze(b,true);var gaze=Sent(GazeChannel);
   Join(true);var a=Spawn(7);a.TargetIndex=1;Deliver(GazeChannel,0,gaze[0].Bytes);Assert.False(a.Watched);Deliver(GazeChannel,1,gaze[0].Bytes);Assert.True(a.Watched);}
+ [Fact]public void NaturalSpawns(){
+  Join(true);var r=StartOfRound.Instance;foreach(var w in new[]{0,1000}){Weight=w;for(int i=0;i<20&&Instances.Count==0;i++){r.shipHasLanded=true;Run(.2f);r.shipHasLanded=false;Time.Step();}
+  Assert.Equal(w/1000,Instances.Count);}Assert.Contains("SIGJAK_NATURAL_SPAWN at (0.0, 0.0, 0.0)",log.ToString());}
+ [Fact]public void HostAI(){
+  Join(true);var a=Spawn();var p=players[1];p.transform.position=new(10,0,0);Time.Step();Assert.Equal((1,true,1.75f),(a.TargetIndex,a.Moving,a.transform.rotation.eulerAngles.y));
+  Run(12);Assert.False(a.Moving);Assert.InRange(Vector3.Distance(a.transform.position,p.transform.position),1.9f,2f);
+  a.ReportGaze(true);p.transform.position=new(20,0,0);Run(1);a.ReportGaze(false);Run(3.5f);Assert.False(a.Moving);Run(.6f);Assert.True(a.Moving);
+  p.transform.position=new(60,0,0);Time.Step();Assert.Equal(-1,a.TargetIndex);}
 }

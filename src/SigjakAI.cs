@@ -19,7 +19,7 @@ sealed class SigjakAI : EnemyAI {
     void HostAI(){
         // Keeps a living target in range, else takes the nearest.
         int old=TargetIndex;float best=Detection;if(Reach(Target)>best)TargetIndex=-1;
-        if(TargetIndex<0)for(int i=0;i<Players.Length;i++)if(Reach(Players[i])<=best){best=Reach(Players[i]);TargetIndex=i;}
+        if(TargetIndex<0)for(int i=0;i<Players.Length;i++){float r=Reach(Players[i]);if(r<=best){best=r;TargetIndex=i;}}
         if(TargetIndex!=old){Watched=false;watchedAt=-1e9f;}
         var t=Target;var nodes=RoundManager.Instance.insideAINodes;agent.speed=t?Follow:Wander;
         if(!t&&(wanderTo==null||Vector3.Distance(transform.position,wanderTo.Value)<.5f))wanderTo=nodes[Random.Range(0,nodes.Length)].transform.position;

@@ -90,7 +90,7 @@ public sealed class Plugin : BaseUnityPlugin {
         // The agent starts disabled, and rotation is left to the AI because updateRotation is off.
         var ai=p.AddComponent<SigjakAI>(); var agent=p.AddComponent<NavMeshAgent>(); agent.enabled=false; agent.height=VisualHeight; agent.radius=.18f; agent.baseOffset=0f; agent.speed=Wander; agent.acceleration=1f; agent.angularSpeed=Turn; agent.updateRotation=false; ai.agent=agent;
         GameObject eye=new GameObject("Eye"); eye.transform.SetParent(p.transform,false); eye.transform.localPosition=Vector3.up*VisualHeight*.8f; ai.eye=eye.transform;
-        ai.meshRenderers=p.GetComponentsInChildren<MeshRenderer>(); ai.skinnedMeshRenderers=new SkinnedMeshRenderer[0];
+        ai.meshRenderers=p.GetComponentsInChildren<MeshRenderer>(true); ai.skinnedMeshRenderers=new SkinnedMeshRenderer[0];
         ai.enemyBehaviourStates=new[]{new EnemyBehaviourState()};
         // A child trigger lets normal inflicters hit the visual.
         var collision=new GameObject("EnemyCollision"); collision.transform.SetParent(p.transform,false); collision.layer=19;

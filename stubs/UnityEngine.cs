@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine. Rotations are Euler angles turning vectors by yaw; parents' are ignored.
-// An AssetBundle's assets are blank GameObjects with a unit box collider.
+// An AssetBundle's assets are blank GameObjects with a unit box collider and a renderer.
 using System.Collections.Generic;using System.Linq;using static System.Reflection.BindingFlags;using static System.MathF;
 namespace UnityEngine{
 public enum HideFlags{DontUnloadUnusedAsset=32}
@@ -31,7 +31,7 @@ public void SetActive(bool value)=>activeSelf=value;
 internal T Add<T>(T c) where T:Component{c.gameObject=this;components.Add(c);Live.Add(c);return c;}
 public T AddComponent<T>() where T:Component,new(){var c=Add(new T());c.Send("Awake");return c;}
 public T GetComponent<T>()=>components.OfType<T>().FirstOrDefault();
-public T[] GetComponentsInChildren<T>()=>[..components.OfType<T>(),..transform.children.SelectMany(t=>t.gameObject.GetComponentsInChildren<T>())];
+public T[] GetComponentsInChildren<T>(bool includeInactive=false)=>includeInactive||activeInHierarchy?[..components.OfType<T>(),..transform.children.SelectMany(t=>t.gameObject.GetComponentsInChildren<T>(includeInactive))]:[];
 }
 public class Component:Object{
 public GameObject gameObject;public Transform transform=>gameObject.transform;
@@ -85,7 +85,7 @@ public class SkinnedMeshRenderer:Component{}
 public class Camera:Behaviour{}
 public class AssetBundle:Object{
 public static AssetBundle LoadFromFile(string path)=>System.IO.File.Exists(path)?new():null;
-public T LoadAsset<T>(string name) where T:Object{var g=new GameObject(name);g.AddComponent<BoxCollider>();return g as T;}
+public T LoadAsset<T>(string name) where T:Object{var g=new GameObject(name);g.AddComponent<BoxCollider>();g.AddComponent<MeshRenderer>();return g as T;}
 }
 }
 namespace UnityEngine.AI{

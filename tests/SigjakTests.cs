@@ -20,7 +20,7 @@ public class SigjakTests:System.IDisposable{
   Destroy(plugin.gameObject);File.WriteAllText(Cfg,"Internal.SettingsRevision = 3\nMovement.FollowingSpeed = 0.7\nMovement.RotationSpeed = 50\nMovement.StoppingDistance = 20");
   Start();var(type,rarity)=Enemies.Registered.Last();
   Assert.Equal((0.9f,50f,8f,true),(Follow,Turn,StopDistance,File.ReadAllText(Cfg).Contains("Internal.SettingsRevision = 7")));
-  Assert.Equal((0,6,true,true,"Sigjak"),(rarity,type.MaxCount,type.spawningDisabled,Harmony.HasAnyPatches("aj.sigjak.camera"),type.enemyPrefab.GetComponentsInChildren<ScanNodeProperties>()[0].headerText));
+  Assert.Equal((0,6,true,true,"Sigjak"),(rarity,type.MaxCount,type.spawningDisabled,Harmony.HasAnyPatches("aj.sigjak.camera"),type.enemyPrefab.GetComponentsInChildren<ScanNodeProperties>(true)[0].headerText));
   Destroy(plugin.gameObject);File.Move("sigjakassets","moved");Start();File.Move("moved","sigjakassets");
   File.Delete(Cfg);Assert.False(plugin.enabled);Assert.Matches("(?s)SIGJAK_REGISTERED.*Could not load sigjakassets",log.ToString());}
  [Fact]public void SessionAndUnload(){
@@ -42,7 +42,7 @@ public class SigjakTests:System.IDisposable{
   Join(true);var r=StartOfRound.Instance;foreach(var w in new[]{0,1000}){Weight=w;for(int i=0;i<20&&Instances.Count==0;i++){r.shipHasLanded=true;Run(.2f);r.shipHasLanded=false;Time.Step();}
   Assert.Equal(w/1000,Instances.Count);}Assert.Contains("SIGJAK_NATURAL_SPAWN at (0.0, 0.0, 0.0)",log.ToString());}
  [Fact]public void HostAI(){
-  Join(true);var a=Spawn();var p=players[1];p.transform.position=new(10,0,0);Time.Step();Assert.Equal((1,true,1.75f),(a.TargetIndex,a.Moving,a.transform.rotation.eulerAngles.y));
+  Join(true);var a=Spawn();Assert.Single(a.meshRenderers);var p=players[1];p.transform.position=new(10,0,0);Time.Step();Assert.Equal((1,true,1.75f),(a.TargetIndex,a.Moving,a.transform.rotation.eulerAngles.y));
   Run(12);Assert.False(a.Moving);Assert.InRange(Vector3.Distance(a.transform.position,p.transform.position),1.9f,2f);
   a.ReportGaze(true);p.transform.position=new(20,0,0);Run(1);a.ReportGaze(false);Run(3.5f);Assert.False(a.Moving);Run(.6f);Assert.True(a.Moving);
   p.transform.position=new(60,0,0);Time.Step();Assert.Equal(-1,a.TargetIndex);}

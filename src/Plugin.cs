@@ -163,16 +163,16 @@ public sealed class Plugin : BaseUnityPlugin {
     }
     internal static void SendGaze(SigjakAI a,bool watched){
         var m=NetworkManager.Singleton; if(!(m&&m.IsListening&&!m.IsServer&&a.NetworkObject!=null)||!a.NetworkObject.IsSpawned)return;
-        using(var w=new FastBufferWriter(32,Allocator.Temp)){ulong id=a.NetworkObjectId;w.WriteValueSafe(id);w.WriteValueSafe(a.TargetIndex);w.WriteValueSafe(watched);m.CustomMessagingManager.SendNamedMessage(GazeChannel,NetworkManager.ServerClientId,w,NetworkDelivery.ReliableSequenced);}
+        using(var w=new FastBufferWriter(32,Allocator.Temp)){w.WriteValueSafe(a.NetworkObjectId);w.WriteValueSafe(a.TargetIndex);w.WriteValueSafe(watched);m.CustomMessagingManager.SendNamedMessage(GazeChannel,NetworkManager.ServerClientId,w,NetworkDelivery.ReliableSequenced);}
     }
     internal static void Broadcast(SigjakAI a,bool moving,bool reliable=false,ulong recipient=ulong.MaxValue){
         var m=NetworkManager.Singleton; if(!m || !AuthorityRules.RunsHostAI(m.IsListening,m.IsServer,a.NetworkObject!=null&&a.NetworkObject.IsSpawned))return;
         using(var w=new FastBufferWriter(128,Allocator.Temp)){
             // Each broadcast increments StateRevision, which the receiver gets alongside the
             // position.
-            ulong id=a.NetworkObjectId; w.WriteValueSafe(id); w.WriteValueSafe(++a.StateRevision); Vector3 v=a.transform.position; w.WriteValueSafe(v);
+            w.WriteValueSafe(a.NetworkObjectId); w.WriteValueSafe(++a.StateRevision); w.WriteValueSafe(a.transform.position);
             // ulong.MaxValue stands for no target.
-            Quaternion q=a.transform.rotation; w.WriteValueSafe(q); w.WriteValueSafe(a.TargetIndex); id=a.Target?a.Target.actualClientId:ulong.MaxValue; w.WriteValueSafe(id); w.WriteValueSafe(moving);
+            w.WriteValueSafe(a.transform.rotation); w.WriteValueSafe(a.TargetIndex); w.WriteValueSafe(a.Target?a.Target.actualClientId:ulong.MaxValue); w.WriteValueSafe(moving);
             w.WriteValueSafe(Angle);w.WriteValueSafe(GazeRange);w.WriteValueSafe(Fear);w.WriteValueSafe(PullEnabled);w.WriteValueSafe(PullSpeed);w.WriteValueSafe(PullRange);w.WriteValueSafe(PullInputMultiplier);
             // The host is skipped. recipient ulong.MaxValue sends to every client; any other value
             // sends to that client only.

@@ -138,8 +138,8 @@ public sealed class Plugin : BaseUnityPlugin {
     }
     internal static void RequestRefresh(){
         var m=NetworkManager.Singleton; if(!(m&&m.IsListening&&!m.IsServer)||m.CustomMessagingManager==null)return;
-        // The message carries no payload and goes to client id 0, the server.
-        using(var w=new FastBufferWriter(1,Allocator.Temp))m.CustomMessagingManager.SendNamedMessage(RefreshChannel,0,w,NetworkDelivery.ReliableSequenced);
+        // The message carries no payload and goes to the server.
+        using(var w=new FastBufferWriter(1,Allocator.Temp))m.CustomMessagingManager.SendNamedMessage(RefreshChannel,NetworkManager.ServerClientId,w,NetworkDelivery.ReliableSequenced);
     }
     void ReceiveGaze(ulong sender,FastBufferReader r){
         if(!SessionIsServer)return;
